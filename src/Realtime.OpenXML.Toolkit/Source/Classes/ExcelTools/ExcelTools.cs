@@ -38,7 +38,7 @@ namespace Realtime.OpenXML.Toolkit
 
             using (var wb = new XLWorkbook())
             {
-                using (var ws = wb.Worksheets.Add(worksheetName))
+                var ws = wb.Worksheets.Add(worksheetName);
                 {
                     rowIdx = 1;
                     foreach (var line in csvLines)

@@ -1,0 +1,9 @@
+namespace Realtime.Common.Resources
+{
+    public static class Enums
+    {
+        public enum ExcelDataOptionsFormType
+        {
+        }
+    }
+}
