@@ -250,7 +250,7 @@ namespace Realtime.OpenXML.Toolkit
         public static void populateBaseNodes(System.Windows.Forms.TreeView ptv, string pstrFileNameFull)
         {
             var xmlDoc = new XmlDocument();
-            xmlDoc.LoadXml(pstrFileNameFull);
+            xmlDoc.Load(pstrFileNameFull);
 
             ptv.Nodes.Clear();
             ptv.BeginUpdate();
@@ -348,7 +348,7 @@ namespace Realtime.OpenXML.Toolkit
         public static void getTreeView(System.Windows.Forms.TreeView ptv, string pstrFileNameFull)
         {
             var xmlDoc = new XmlDocument();
-            xmlDoc.LoadXml(pstrFileNameFull);
+            xmlDoc.Load(pstrFileNameFull);
 
             ptv.Nodes.Clear();
 
@@ -705,7 +705,7 @@ namespace Realtime.OpenXML.Toolkit
                 {
                     doc.Load(stream);
 
-                    XmlNode root = doc.ChildNodes[1];
+                    XmlNode root = doc.DocumentElement;
                     ptv.Nodes.Clear();
                     ptv.Nodes.Add(new TreeNode(doc.DocumentElement.Name));
                     TreeNode tNode = ptv.Nodes[0];
