@@ -101,13 +101,19 @@ namespace Realtime.OpenXML.Toolkit.Tests
                 var ws = wb.Worksheets.Add("Data");
                 ws.Cell("A1").Value = "Name";
                 ws.Cell("B1").Value = "Count";
+                ws.Cell("D1").Value = "Note";
                 ws.Cell("A2").Value = "bolt";
                 ws.Cell("B2").Value = 12;
+                ws.Cell("A3").Value = "nut";
+                ws.Cell("D3").Value = "zinc";
+                ws.Cell("E3").Value = "spare";
                 wb.SaveAs(file);
             }
             var table = OpenXMLTools.ReadAsDataTable(file);
-            Assert.Equal(new[] { "Name", "Count" }, table.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
-            Assert.Equal(new object[] { "bolt", "12" }, table.Rows.Cast<DataRow>().Single().ItemArray);
+            Assert.Equal(new[] { "Name", "Count", "Column1", "Note", "Column2" }, table.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+            Assert.Equal(new object[] { "bolt", "12", DBNull.Value, DBNull.Value, DBNull.Value }, table.Rows[0].ItemArray);
+            Assert.Equal(new object[] { "nut", DBNull.Value, DBNull.Value, "zinc", "spare" }, table.Rows[1].ItemArray);
+            Assert.Equal(2, table.Rows.Count);
         }
 
         [Fact]
@@ -175,7 +181,7 @@ namespace Realtime.OpenXML.Toolkit.Tests
             Assert.Equal(new[] { "nut" }, OpenXMLTools.ReadAsDataTable(file).Rows.Cast<DataRow>().Select(r => r[0]));
 
             tools.ExportDataSet(file, "raw DATA", DataSet("T", "washer"), true);
-            Assert.Equal(new[] { "nut", "Part", "washer" }, OpenXMLTools.ReadAsDataTable(file).Rows.Cast<DataRow>().Select(r => r[0]));
+            Assert.Equal(new[] { "nut", "washer" }, OpenXMLTools.ReadAsDataTable(file).Rows.Cast<DataRow>().Select(r => r[0]));
 
             tools.ExportDataSet(file, "Raw data", DataSet("T", "pin"), false);
             Assert.Equal(new[] { "pin" }, OpenXMLTools.ReadAsDataTable(file).Rows.Cast<DataRow>().Select(r => r[0]));
@@ -206,7 +212,7 @@ namespace Realtime.OpenXML.Toolkit.Tests
                 ExcelTools.PutCellValue(file, "Data", "D", 3, "washer", false);
                 ExcelTools.UpdateCell(file, "Missing", "A", 1, "x", false);
             });
-            Assert.Equal(new[] { "UpdateCell 1", "PutCellValue>>>>>>>>>>>>>>>>>>>", "UpdateCell 1", "UpdateCell 1" }, boxes);
+            Assert.Empty(boxes);
 
             bool struck;
             Assert.Equal("42", ExcelTools.GetCellValue(file, "Data", "B1", false, out struck));
@@ -295,6 +301,8 @@ namespace Realtime.OpenXML.Toolkit.Tests
         public void TryConvert_GivesNumberBoolDateOrText()
         {
             Assert.Equal(12.5, TypeConverter.TryConvert("12.5"));
+            Assert.Equal(42, TypeConverter.TryConvert("42"));
+            Assert.Equal(1234567890123456789L, TypeConverter.TryConvert("1234567890123456789"));
             Assert.Equal(true, TypeConverter.TryConvert("true"));
             Assert.Equal(new DateTime(2026, 12, 10), TypeConverter.TryConvert("2026-12-10"));
             Assert.Equal("bolt", TypeConverter.TryConvert("bolt"));

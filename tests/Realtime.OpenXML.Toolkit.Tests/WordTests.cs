@@ -33,7 +33,7 @@ namespace Realtime.OpenXML.Toolkit.Tests
         }
 
         /// <summary>
-        /// A document as Word writes it: default paragraph style Normal, Section based on Chapter, a table
+        /// A document as Word writes it: default paragraph style Normal, Section (named "section title") based on Chapter, a table
         /// and tracked changes. Body children: 0 Chapter "Intro", 1 plain paragraph with an insertion and a
         /// deletion, 2 table, 3 Section "Details" with a deletion, 4 Strong "Bold words", 5 Chapter "Intro", 6 sectPr.
         /// </summary>
@@ -43,7 +43,7 @@ namespace Realtime.OpenXML.Toolkit.Tests
             string styles = "<w:styles " + Ns + ">" +
                 "<w:style w:type=\"paragraph\" w:default=\"1\" w:styleId=\"Normal\"><w:name w:val=\"Normal\"/></w:style>" +
                 "<w:style w:type=\"paragraph\" w:styleId=\"Chapter\"><w:name w:val=\"Chapter\"/><w:basedOn w:val=\"Normal\"/></w:style>" +
-                "<w:style w:type=\"paragraph\" w:styleId=\"Section\"><w:name w:val=\"Section\"/><w:basedOn w:val=\"Chapter\"/></w:style>" +
+                "<w:style w:type=\"paragraph\" w:styleId=\"Section\"><w:name w:val=\"section title\"/><w:basedOn w:val=\"Chapter\"/></w:style>" +
                 "<w:style w:type=\"paragraph\" w:styleId=\"Strong\"><w:name w:val=\"Strong\"/></w:style></w:styles>";
             string body = "<w:document " + Ns + "><w:body>" +
                 P("Chapter", R("Intro")) +
@@ -122,11 +122,13 @@ namespace Realtime.OpenXML.Toolkit.Tests
         }
 
         [Fact]
-        public void GetHeadingParagraphs_GivesAcceptedTextsOfTheStyle()
+        public void GetHeadingParagraphs_GivesAcceptedTextsOfTheStyleAndLeavesTheFile()
         {
             string file = Document();
+            byte[] before = File.ReadAllBytes(file);
             Assert.Equal("Intro" + Environment.NewLine + "Details" + Environment.NewLine + "Intro", WordTools.GetHeadingParagraphs(file, "e"));
             Assert.Equal(new[] { "Intro", "Details" }, WordTools.GetHeadingParagraphsArray(file, "e"));
+            Assert.Equal(before, File.ReadAllBytes(file));
         }
 
         [Fact]

@@ -51,6 +51,7 @@ namespace Realtime.OpenXML.Toolkit.Tests
             Assert.Equal("Parts[Group[Part[M8]],<Part id=\"2\" />]", Load(XMLTools.RenderXMLFile, file));
             Assert.Equal("Parts[Group[Part[M8]],<Part id=\"2\" />]", Load(XMLTools.BindTreeView, file));
             Assert.Equal("root[bolts[1],2]", Load(XMLTools.LoadUpTreeView, file));
+            Assert.Equal("root[1[M8]]", Load(XMLTools.LoadUpTreeView, File("leaf.xml", "<Parts><Part id=\"1\"><Note/><Size v=\"M8\"/></Part></Parts>")));
             Assert.Equal("Parts[<Group name=\"bolts\">[<Part id=\"1\">[M8]],<Part id=\"2\" />]", Load((tv, f) => Assert.True(XMLTools.LoadXmlToTreeview(tv, f)), file));
             Assert.Equal("sample.xml[Parts[Group ( name = bolts ) [Part ( id = 1 ) [M8]],Part ( id = 2 ) ]]", Load((tv, f) => Assert.True(XMLTools.LoadXmlFileInTreeView(tv, f)), file));
             Assert.Equal("#document[<?xml version=\"1.0\" encoding=\"utf-8\"?>,<!--parts-->,<Parts>[<Group>[ATTRIBUTE: name[bolts],<Part>[ATTRIBUTE: id[1],M8]],<Part>[ATTRIBUTE: id[2]]]]", Load(XMLTools.initiatingTree, file));
@@ -71,6 +72,7 @@ namespace Realtime.OpenXML.Toolkit.Tests
             string missing = Path.Combine(folder, "missing.xml");
             Assert.False(XMLTools.LoadXmlFileInTreeView(new TreeView(), missing));
             Assert.False(XMLTools.LoadXmlToTreeview(new TreeView(), missing));
+            Assert.False(XMLTools.LoadXmlFileInTreeView(new TreeView(), ""));
         }
 
         [Fact]
@@ -135,6 +137,10 @@ namespace Realtime.OpenXML.Toolkit.Tests
             Assert.Equal("<VendorParts><Part><PartNumber>1</PartNumber><Name>bolt</Name></Part><Part><PartNumber>2</PartNumber><Name>nut</Name></Part></VendorParts>",
                 System.Xml.Linq.XElement.Load(xml).ToString(System.Xml.Linq.SaveOptions.DisableFormatting));
             Assert.False(XMLTools.DocumentConverter.Instance.CsvToXml(Path.Combine(folder, "none.csv"), xml));
+            string quoted = Path.Combine(folder, "quoted.xml");
+            Assert.True(XMLTools.DocumentConverter.Instance.CsvToXml(File("quoted.csv", "Id,Name\n1,\"bolt, M8\"\n2,nut,spare\n"), quoted));
+            Assert.Equal("<VendorParts><Part><Id>1</Id><Name>bolt, M8</Name></Part><Part><Id>2</Id><Name>nut</Name></Part></VendorParts>",
+                System.Xml.Linq.XElement.Load(quoted).ToString(System.Xml.Linq.SaveOptions.DisableFormatting));
 
             string current = Environment.CurrentDirectory;
             Environment.CurrentDirectory = folder;

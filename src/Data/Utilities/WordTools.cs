@@ -51,7 +51,7 @@ namespace Realtime.OpenXML.Toolkit
         /// A WordprocessingDocument object, opened for read
         /// </param>
         /// <param name="styleName">
-        /// Name of style
+        /// Id of style (w:styleId)
         /// </param>
         /// <returns>
         /// </returns>
@@ -70,7 +70,7 @@ namespace Realtime.OpenXML.Toolkit
                     .Root
                     .Elements(w + "style")
                     .Where(e => (string)e.Attribute(w + "type") == "paragraph" &&
-                        (string)e.Element(w + "name").Attribute(w + "val") == localStyleName
+                        (string)e.Attribute(w + "styleId") == localStyleName
                     )
                     .FirstOrDefault();
                 if (style == null)
@@ -330,7 +330,8 @@ namespace Realtime.OpenXML.Toolkit
             List<WD.Paragraph> lstHeadingParagraphs = new List<WD.Paragraph>();
 
             string strHeading = string.Empty;
-            using (WordprocessingDocument wdDoc = WordprocessingDocument.Open(pstrDocFileName, true))
+            using (WordprocessingDocument wdFile = WordprocessingDocument.Open(pstrDocFileName, false))
+            using (WordprocessingDocument wdDoc = (WordprocessingDocument)wdFile.Clone())
             {
                 RevisionAccepter.AcceptRevisions(wdDoc);
 
@@ -365,7 +366,8 @@ namespace Realtime.OpenXML.Toolkit
         {
             List<WD.Paragraph> lstHeadingParagraphs = new List<WD.Paragraph>();
 
-            using (WordprocessingDocument wdDoc = WordprocessingDocument.Open(pstrDocFileName, true))
+            using (WordprocessingDocument wdFile = WordprocessingDocument.Open(pstrDocFileName, false))
+            using (WordprocessingDocument wdDoc = (WordprocessingDocument)wdFile.Clone())
             {
                 RevisionAccepter.AcceptRevisions(wdDoc);
 
@@ -399,14 +401,15 @@ namespace Realtime.OpenXML.Toolkit
             string strContent;
 
             FileStream fsSource = File.Open(strDoc, FileMode.Open);
-            // Open a WordProcessing document for editing using the stream.
-            WordprocessingDocument wordDoc = WordprocessingDocument.Open(fsSource, true);
+            // Open a WordProcessing document for reading using the stream.
+            WordprocessingDocument wordDoc = WordprocessingDocument.Open(fsSource, false);
 
             // Assign a reference to the existing document body.
             strContent = wordDoc.MainDocumentPart.Document.Body.InnerText;
 
             // Close the handle explicitly.
             wordDoc.Close();
+            fsSource.Close();
 
             return strContent;
         }

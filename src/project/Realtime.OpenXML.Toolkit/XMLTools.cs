@@ -217,7 +217,7 @@ namespace Realtime.OpenXML.Toolkit
                         LoadElements(el, treeNode);
                     }
                 }
-                else
+                else if (el.FirstAttribute != null)
                 {
                     treeNode.Nodes.Add(el.FirstAttribute.Value);
                 }
@@ -604,7 +604,8 @@ namespace Realtime.OpenXML.Toolkit
             finally
             {
                 ptv.EndUpdate();
-                textReader.Close();
+                if (textReader != null)
+                    textReader.Close();
             }
 
             ptv.ExpandAll();
@@ -1032,7 +1033,7 @@ namespace Realtime.OpenXML.Toolkit
                 XElement xml = new XElement("VendorParts",
                    lines.Where((line, index) => index > 0)
                         .Select(line => new XElement("Part",
-                            line.Split(',').Select((field, index) => new XElement(headers[index], field))
+                            System.Text.RegularExpressions.Regex.Split(line, ",(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)").Take(headers.Length).Select((field, index) => new XElement(headers[index], field.Trim('"')))
 
                     )));
 

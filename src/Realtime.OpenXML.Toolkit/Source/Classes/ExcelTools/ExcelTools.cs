@@ -248,7 +248,8 @@ namespace Realtime.OpenXML.Toolkit
                     headerRow.AppendChild(cell);
                 }
 
-                sheetData.AppendChild(headerRow);
+                if (!sheetData.HasChildren)
+                    sheetData.AppendChild(headerRow);
 
                 foreach (DataRow dsrow in capTable.Rows)
                 {
@@ -368,7 +369,7 @@ namespace Realtime.OpenXML.Toolkit
         /// <param name="pblnIsNumber">写入的值是一个整数</param>
         public static void PutCellValue(string pstrXLSFileName, string pstrXLSWorksheetName, string columnName, int rowIndex, string pstrCellValue, bool pblnIsNumber)
         {
-            System.Windows.Forms.MessageBox.Show("PutCellValue>>>>>>>>>>>>>>>>>>>");
+            Debug.WriteLine("PutCellValue>>>>>>>>>>>>>>>>>>>");
             UpdateCell(pstrXLSFileName, pstrXLSWorksheetName, columnName, rowIndex, pstrCellValue, pblnIsNumber);
         }
 
@@ -400,7 +401,7 @@ namespace Realtime.OpenXML.Toolkit
         /// <param name="pblnIsNumber">这个值是不是数字</param>
         public static void UpdateCell(string fileName, string pstrXLSWorksheetName, string pstrColumnName, int pintRowIndex, string pstrValue, bool pblnIsNumber)
         {
-            System.Windows.Forms.MessageBox.Show("UpdateCell 1");
+            Debug.WriteLine("UpdateCell 1");
             using (SpreadsheetDocument document = SpreadsheetDocument.Open(fileName, true))
             {
                 try

@@ -84,7 +84,11 @@ namespace Realtime.OpenXML.Toolkit
 
                 //==========    headers       ==========
                 foreach (Cell cell in lazRows.ElementAt<Row>(0))
+                {
+                    while (cell.CellReference != null && ldt.Columns.Count < XLHelper.GetColumnNumberFromAddress(cell.CellReference) - 1)
+                        ldt.Columns.Add();
                     ldt.Columns.Add(ExcelTools.GetCellValueNew(lazDoc, cell));
+                }
 
                 //==========    rows       ==========
                 foreach (Row lazRow in lazRows)
@@ -92,7 +96,11 @@ namespace Realtime.OpenXML.Toolkit
                     DataRow dtRow = ldt.NewRow();
                     for (int i = 0; i < lazRow.Descendants<Cell>().Count(); i++)
                     {
-                        dtRow[i] = ExcelTools.GetCellValueNew(lazDoc, lazRow.Descendants<Cell>().ElementAt(i));
+                        Cell lazCell = lazRow.Descendants<Cell>().ElementAt(i);
+                        int lintColumn = lazCell.CellReference == null ? i : XLHelper.GetColumnNumberFromAddress(lazCell.CellReference) - 1;
+                        while (ldt.Columns.Count <= lintColumn)
+                            ldt.Columns.Add();
+                        dtRow[lintColumn] = ExcelTools.GetCellValueNew(lazDoc, lazCell);
                     }
                     ldt.Rows.Add(dtRow);
                 }
@@ -112,7 +120,8 @@ namespace Realtime.OpenXML.Toolkit
             pstrMsg = string.Empty;
             bool lblnReturn = true;
 
-            using (SpreadsheetDocument lsldDoc = SpreadsheetDocument.Open(fs, false))
+            // Left open: the caller reads the parts handed out after the return; the caller's stream holds the file
+            SpreadsheetDocument lsldDoc = SpreadsheetDocument.Open(fs, false);
             {
                 wbPart = lsldDoc.WorkbookPart;
 
@@ -127,7 +136,6 @@ namespace Realtime.OpenXML.Toolkit
 
                 //==========    get   reference to worksheet part      ==========
                 wsPart = lazSheet == null ? null : wbPart.GetPartById(lazSheet.Id) as WorksheetPart;
-                lsldDoc.Close();
             }
             return lblnReturn;
         }

@@ -11,6 +11,14 @@ namespace Realtime.OpenXML.Toolkit
             if (string.IsNullOrEmpty(value))
                 return string.Empty;
 
+            int intResult;
+            if (int.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture.NumberFormat, out intResult))
+                return intResult;
+
+            long longResult;
+            if (long.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture.NumberFormat, out longResult))
+                return longResult;
+
             double doubleResult;
             if (double.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture.NumberFormat, out doubleResult))
                 return doubleResult;
@@ -18,14 +26,6 @@ namespace Realtime.OpenXML.Toolkit
             float floatResult;
             if (float.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture.NumberFormat, out floatResult))
                 return floatResult;
-
-            long longResult;
-            if (long.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture.NumberFormat, out longResult))
-                return longResult;
-
-            int intResult;
-            if (int.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture.NumberFormat, out intResult))
-                return intResult;
 
             bool boolResult;
             if (bool.TryParse(value, out boolResult))
