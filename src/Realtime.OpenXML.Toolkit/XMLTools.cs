@@ -61,14 +61,14 @@ namespace Realtime.OpenXML.Toolkit
         {
             try
             {
-                string xmlPackageParts = File.ReadAllText(pstrFileNameFull, Encoding.UTF8);
+                string xmlText = File.ReadAllText(pstrFileNameFull, Encoding.UTF8);
                 var xmlDoc = new XmlDocument();
-                xmlDoc.LoadXml(xmlPackageParts);
+                xmlDoc.LoadXml(xmlText);
                 ptv.Nodes.Clear();
                 ptv.Nodes.Add(new TreeNode(xmlDoc.DocumentElement.Name));
                 TreeNode tNode = new TreeNode();
                 tNode = ptv.Nodes[0];
-                AddNode1(xmlDoc.DocumentElement, tNode);
+                AddNodeWithLeafXml(xmlDoc.DocumentElement, tNode);
             }
             catch (XmlException xe)
             {
@@ -80,7 +80,7 @@ namespace Realtime.OpenXML.Toolkit
             }
         }
 
-        private static void AddNode1(XmlNode pxNode, TreeNode pTreeNode)
+        private static void AddNodeWithLeafXml(XmlNode pxNode, TreeNode pTreeNode)
         {
             if (pxNode.HasChildNodes)
             {
@@ -94,7 +94,7 @@ namespace Realtime.OpenXML.Toolkit
                     xNode = pxNode.ChildNodes[i];
                     pTreeNode.Nodes.Add(new TreeNode(xNode.Name));
                     tNode = pTreeNode.Nodes[i];
-                    AddNode1(xNode, tNode);
+                    AddNodeWithLeafXml(xNode, tNode);
                 }
             }
             else
@@ -224,7 +224,7 @@ namespace Realtime.OpenXML.Toolkit
             }
         }
 
-        private static void AddNode3(XmlNode pxNode, TreeNode pTreeNode)
+        private static void AddNodeWithAttributes(XmlNode pxNode, TreeNode pTreeNode)
         {
             if (pxNode.HasChildNodes)
             {
@@ -238,7 +238,7 @@ namespace Realtime.OpenXML.Toolkit
                 {
                     XmlNode xNode = pxNode.ChildNodes[i];
                     TreeNode tNode = pTreeNode.Nodes[pTreeNode.Nodes.Add(new TreeNode(xNode.Name))];
-                    AddNode3(xNode, tNode);
+                    AddNodeWithAttributes(xNode, tNode);
                 }
             }
             else
@@ -498,7 +498,7 @@ namespace Realtime.OpenXML.Toolkit
             }
         }
 
-        private static void AddNode4(XmlNode pxNode, TreeNode pTreeNode)
+        private static void AddNodeWithStartTag(XmlNode pxNode, TreeNode pTreeNode)
         {
             XmlNode xNode;
             TreeNode tNode;
@@ -523,7 +523,7 @@ namespace Realtime.OpenXML.Toolkit
                         tNode.Text = xTxt;
                     }
 
-                    AddNode4(xNode, tNode);
+                    AddNodeWithStartTag(xNode, tNode);
                 }
             }
             else
@@ -710,7 +710,7 @@ namespace Realtime.OpenXML.Toolkit
                     ptv.Nodes.Clear();
                     ptv.Nodes.Add(new TreeNode(doc.DocumentElement.Name));
                     TreeNode tNode = ptv.Nodes[0];
-                    AddNode4(root, tNode);
+                    AddNodeWithStartTag(root, tNode);
                 }
 
                 ptv.ExpandAll();
@@ -931,18 +931,18 @@ namespace Realtime.OpenXML.Toolkit
         /// </summary>
         public static string GetNodeInnerText(string pstrFileNameFull, string pstrRootName, string pstrSectionName, string pstrSettingName)
         {
-            string secList = string.Empty;
+            string settingText = string.Empty;
             string errorMessage = string.Empty;
             XmlDocument XDoc = new XmlDocument();
 
             XDoc.Load(pstrFileNameFull);
-            string line = "/" + pstrRootName + "/" + pstrSectionName;
+            string sectionPath = "/" + pstrRootName + "/" + pstrSectionName;
 
             try
             {
-                foreach (XmlNode xElem in XDoc.SelectNodes(line))
+                foreach (XmlNode xElem in XDoc.SelectNodes(sectionPath))
                 {
-                    secList = xElem[pstrSettingName].InnerText;
+                    settingText = xElem[pstrSettingName].InnerText;
                     break;
                 }
             }
@@ -958,9 +958,9 @@ namespace Realtime.OpenXML.Toolkit
                 MessageBox.Show(errorMessage, "Error", MessageBoxButtons.OK);
             }
 
-            secList = secList.Trim();
+            settingText = settingText.Trim();
 
-            return secList;
+            return settingText;
         }
 
         /// <summary>
@@ -970,12 +970,12 @@ namespace Realtime.OpenXML.Toolkit
         /// <returns>Boolean</returns>
         public static bool IsNodeChildless(TreeNode pTreeNode)
         {
-            bool doesHaveChildren = false;
+            bool isChildless = false;
             if (pTreeNode.Nodes.Count == 0)
             {
-                doesHaveChildren = true;
+                isChildless = true;
             }
-            return doesHaveChildren;
+            return isChildless;
         }
 
         public static bool IsNodeRoot(TreeNode pTreeNode)
