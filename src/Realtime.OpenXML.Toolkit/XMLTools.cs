@@ -1,7 +1,5 @@
 #region Using
 
-#region
-
 using ClosedXML.Excel;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
@@ -17,8 +15,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.Xml;
 using System.Xml.Linq;
-
-#endregion
 
 #endregion
 
@@ -66,8 +62,7 @@ namespace Realtime.OpenXML.Toolkit
                 xmlDoc.LoadXml(xmlText);
                 ptv.Nodes.Clear();
                 ptv.Nodes.Add(new TreeNode(xmlDoc.DocumentElement.Name));
-                TreeNode tNode = new TreeNode();
-                tNode = ptv.Nodes[0];
+                TreeNode tNode = ptv.Nodes[0];
                 AddNodeWithLeafXml(xmlDoc.DocumentElement, tNode);
             }
             catch (XmlException xe)
@@ -257,8 +252,8 @@ namespace Realtime.OpenXML.Toolkit
 
             foreach (XmlNode xmlNode in xmlDoc.ChildNodes)
             {
-                string xnName = xmlNode.Name == null ? "" : xmlNode.Name.ToString();
-                string xnValue = xmlNode.Value == null ? xmlNode.Name.ToString() : xmlNode.Value.ToString();
+                string xnName = xmlNode.Name == null ? "" : xmlNode.Name;
+                string xnValue = xmlNode.Value == null ? xmlNode.Name : xmlNode.Value;
 
                 TreeNode parentTreeNode = ptv.Nodes.Add(xnName, xnValue);
 
@@ -270,7 +265,7 @@ namespace Realtime.OpenXML.Toolkit
                         TreeNode xnAttributeTree = new TreeNode();
 
                         string attrName = attribute.Name;
-                        string attrValue = attribute.Value.ToString();
+                        string attrValue = attribute.Value;
 
                         xnAttributeTree.Name = attrName;
                         xnAttributeTree.ForeColor = Color.Red;
@@ -305,8 +300,8 @@ namespace Realtime.OpenXML.Toolkit
             {
                 foreach (XmlNode xChildNode in pxNode.ChildNodes)
                 {
-                    string xnName = xChildNode.Name == null ? "" : xChildNode.Name.ToString();
-                    string xnValue = xChildNode.Value == null ? xChildNode.Name.ToString() : xChildNode.Value.ToString();
+                    string xnName = xChildNode.Name == null ? "" : xChildNode.Name;
+                    string xnValue = xChildNode.Value == null ? xChildNode.Name : xChildNode.Value;
 
                     treeNode = pTreeNode.Nodes.Add(xnName, xnValue);
 
@@ -320,7 +315,7 @@ namespace Realtime.OpenXML.Toolkit
                             TreeNode xnAttributeTree = new TreeNode();
 
                             string attrName = attribute.Name;
-                            string attrValue = attribute.Value.ToString();
+                            string attrValue = attribute.Value;
 
                             xnAttributeTree.Name = attrName;
 
@@ -748,7 +743,7 @@ namespace Realtime.OpenXML.Toolkit
                 }
                 else
                 {
-                    pTreeNode.Text = pxNode.InnerText.ToString();
+                    pTreeNode.Text = pxNode.InnerText;
                 }
             }
             catch (Exception ex)
@@ -759,11 +754,10 @@ namespace Realtime.OpenXML.Toolkit
 
         public static void SerializeTreeview(System.Windows.Forms.TreeView tv, string pstrFileName)
         {
-            string fileName = pstrFileName;
-            ExportToXml(tv, fileName);
+            ExportToXml(tv, pstrFileName);
 
-            string[] nonEmptyLines = File.ReadAllLines(fileName).Where(s => s.Trim() != string.Empty).ToArray();
-            File.WriteAllLines(fileName, nonEmptyLines);
+            string[] nonEmptyLines = File.ReadAllLines(pstrFileName).Where(s => s.Trim() != string.Empty).ToArray();
+            File.WriteAllLines(pstrFileName, nonEmptyLines);
         }
 
         public static string PrettyXml(string pstrInput)
@@ -993,8 +987,7 @@ namespace Realtime.OpenXML.Toolkit
             string sourcePath = "Testware\\vendor.csv";
             string destinationPath = "Testware\\vendor.xml";
 
-            bool success = DocumentConverter.Instance.CsvToXml(sourcePath, destinationPath);
-            bool exist = File.Exists(destinationPath);
+            DocumentConverter.Instance.CsvToXml(sourcePath, destinationPath);
         }
 
         #region
@@ -1042,10 +1035,9 @@ namespace Realtime.OpenXML.Toolkit
                     xml.Save(destinationPath);
                     isConverted = true;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     isConverted = false;
-                    Exception subEx = ex.GetBaseException();
                 }
 
                 return isConverted;
