@@ -69,7 +69,6 @@ namespace Realtime.OpenXML.Toolkit
 
             Console.WriteLine("Converting with ClosedXml ...");
 
-            sw = new Stopwatch();
             sw.Start();
             IEnumerable<string[]> csvLines = ReadCsv(fileToConvert, ',');
             ConvertWithClosedXml(Path.Combine(resultPath, "ClosedXml.xlsx"), "ClosedXml", csvLines);
@@ -89,7 +88,7 @@ namespace Realtime.OpenXML.Toolkit
             byte[] byteArray = System.IO.File.ReadAllBytes(destination);
             using (var mem = new System.IO.MemoryStream())
             {
-                mem.Write(byteArray, 0, (int)byteArray.Length);
+                mem.Write(byteArray, 0, byteArray.Length);
                 using (var workbook = SpreadsheetDocument.Open(mem, true))
                 {
                     uint sheetNumber = 1;
@@ -160,8 +159,6 @@ namespace Realtime.OpenXML.Toolkit
         {
             using (var workbook = SpreadsheetDocument.Open(destination, true))
             {
-                var workbookPart = workbook.WorkbookPart;
-
                 Sheet sheet = workbook.WorkbookPart.Workbook.GetFirstChild<Sheets>().Elements<Sheet>().FirstOrDefault(s => string.Compare(s.Name, "Raw data", true) == 0);
 
                 string relationshipId = sheet.Id;
@@ -215,8 +212,6 @@ namespace Realtime.OpenXML.Toolkit
         {
             using (var document = SpreadsheetDocument.Open(pstrFileName, true))
             {
-                var workbookPart = document.WorkbookPart;
-
                 Sheet sheet = document.WorkbookPart.Workbook.GetFirstChild<Sheets>().Elements<Sheet>().FirstOrDefault(s => string.Compare(s.Name, pstrSheetName, true) == 0);
 
                 string relationshipId = sheet.Id;
@@ -227,7 +222,7 @@ namespace Realtime.OpenXML.Toolkit
 
                 if (pblnAppend)
                 {
-                    sheetData = (SheetData)worksheetPart.Worksheet.GetFirstChild<SheetData>();
+                    sheetData = worksheetPart.Worksheet.GetFirstChild<SheetData>();
                 }
                 else
                 {
@@ -515,10 +510,6 @@ namespace Realtime.OpenXML.Toolkit
                 {
                     using (SpreadsheetDocument document = SpreadsheetDocument.Open(fs, false))
                     {
-                        WorkbookPart workbookPart = document.WorkbookPart;
-
-                        WorkbookPart wbPart = document.WorkbookPart;
-
                         if (document.WorkbookPart.Workbook.Descendants<Sheet>().Where(s => s.Name == pstrWorksheetName).Count() > 0)
                         {
                             blnOK = true;
@@ -550,10 +541,6 @@ namespace Realtime.OpenXML.Toolkit
             {
                 using (SpreadsheetDocument document = SpreadsheetDocument.Open(fs, false))
                 {
-                    WorkbookPart workbookPart = document.WorkbookPart;
-
-                    WorkbookPart wbPart = document.WorkbookPart;
-
                     if (document.WorkbookPart.Workbook.Descendants<Sheet>().Where(s => s.Name == pstrWorksheetName).Count() > 0)
                     {
                         blnOK = true;
@@ -589,10 +576,6 @@ namespace Realtime.OpenXML.Toolkit
                 {
                     using (SpreadsheetDocument document = SpreadsheetDocument.Open(fs, false))
                     {
-                        WorkbookPart workbookPart = document.WorkbookPart;
-
-                        WorkbookPart wbPart = document.WorkbookPart;
-
                         var sheets = document.WorkbookPart.Workbook.Descendants<Sheet>();
 
                         if (sheets.Count() > 0)
@@ -627,10 +610,6 @@ namespace Realtime.OpenXML.Toolkit
             {
                 using (SpreadsheetDocument document = SpreadsheetDocument.Open(fs, false))
                 {
-                    WorkbookPart workbookPart = document.WorkbookPart;
-
-                    WorkbookPart wbPart = document.WorkbookPart;
-
                     var sheets = document.WorkbookPart.Workbook.Descendants<Sheet>();
 
                     if (sheets.Count() > 0)
@@ -691,15 +670,15 @@ namespace Realtime.OpenXML.Toolkit
                 return "A";
 
             string lstrRoot;
-            char lstrCountPart;
+            char lchrCountPart;
 
             lstrRoot = pstrColumnName.Substring(0, pstrColumnName.Length - 1);
-            lstrCountPart = pstrColumnName[pstrColumnName.Length - 1];
+            lchrCountPart = pstrColumnName[pstrColumnName.Length - 1];
 
-            if (lstrCountPart == 'Z')
+            if (lchrCountPart == 'Z')
                 return IncrementXLColumnName(lstrRoot) + "A";
             else
-                return lstrRoot + (char)((ushort)lstrCountPart + (ushort)1);
+                return lstrRoot + (char)(lchrCountPart + 1);
         }
         #endregion
         #region //获取cell的值
@@ -737,14 +716,14 @@ namespace Realtime.OpenXML.Toolkit
                 {
                     WorkbookPart workBookPart = spreadSheetDocument.WorkbookPart;
 
-                    Sheet sheet = workBookPart.Workbook.Descendants<Sheet>().Where(s => (string)s.Name == pstrSheetName).FirstOrDefault();
+                    Sheet sheet = workBookPart.Workbook.Descendants<Sheet>().Where(s => s.Name == pstrSheetName).FirstOrDefault();
 
                     if (sheet == null)
                     {
                         throw new ArgumentException(pstrSheetName);
                     }
 
-                    Cell cell = (workBookPart.GetPartById(sheet.Id) as WorksheetPart).Worksheet.Descendants<Cell>().Where(c => (string)c.CellReference == pstrCellAddress).FirstOrDefault();
+                    Cell cell = (workBookPart.GetPartById(sheet.Id) as WorksheetPart).Worksheet.Descendants<Cell>().Where(c => c.CellReference == pstrCellAddress).FirstOrDefault();
 
                     if (cell != null)
                     {
@@ -820,7 +799,7 @@ namespace Realtime.OpenXML.Toolkit
         {
             string retValue = string.Empty;
 
-            Cell cell = wsPart.Worksheet.Descendants<Cell>().Where(c => (string)c.CellReference == pstrCellAddress).FirstOrDefault();
+            Cell cell = wsPart.Worksheet.Descendants<Cell>().Where(c => c.CellReference == pstrCellAddress).FirstOrDefault();
 
             if (cell != null)
             {

@@ -185,11 +185,11 @@ namespace Realtime.OpenXML.Toolkit
                 {
                     if (lstrResult == string.Empty)
                     {
-                        lstrResult = dcThis.ColumnName.ToString();
+                        lstrResult = dcThis.ColumnName;
                     }
                     else
                     {
-                        lstrResult += ", " + dcThis.ColumnName.ToString();
+                        lstrResult += ", " + dcThis.ColumnName;
                     }
                 }
                 MessageBox.Show(lstrResult);
