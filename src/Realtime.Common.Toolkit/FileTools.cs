@@ -37,7 +37,7 @@ namespace Realtime.Common.Toolkit
         }
 
         /// <summary>
-        /// True when the file is read-only, or held open by a handle that does not share it.
+        /// True when the file is read-only, not writable by the current user, or held open by a handle that does not share it.
         /// </summary>
         public static bool IsFileOpenOrReadOnly(string fileName)
         {
@@ -51,6 +51,10 @@ namespace Realtime.Common.Toolkit
                 return false;
             }
             catch (IOException)
+            {
+                return true;
+            }
+            catch (UnauthorizedAccessException)
             {
                 return true;
             }

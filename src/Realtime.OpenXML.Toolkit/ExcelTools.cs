@@ -427,6 +427,8 @@ namespace Realtime.OpenXML.Toolkit
                     }
 
                     // 需要重新计算公式
+                    if (document.WorkbookPart.Workbook.CalculationProperties == null)
+                        document.WorkbookPart.Workbook.CalculationProperties = new CalculationProperties();
                     document.WorkbookPart.Workbook.CalculationProperties.ForceFullCalculation = true;
                     document.WorkbookPart.Workbook.CalculationProperties.FullCalculationOnLoad = true;
 
@@ -476,7 +478,7 @@ namespace Realtime.OpenXML.Toolkit
             if (row == null)
                 return null;
 
-            return row.Elements<Cell>().Where(c => string.Compare(c.CellReference.Value, columnName + rowIndex, true) == 0).First();
+            return row.Elements<Cell>().Where(c => string.Compare(c.CellReference.Value, columnName + rowIndex, true) == 0).FirstOrDefault();
         }
 
         /// <summary>
@@ -488,7 +490,7 @@ namespace Realtime.OpenXML.Toolkit
         private static Row GetRow(Worksheet worksheet, int rowIndex)
         {
             return worksheet.GetFirstChild<SheetData>().
-              Elements<Row>().Where(r => r.RowIndex == rowIndex).First();
+              Elements<Row>().Where(r => r.RowIndex == rowIndex).FirstOrDefault();
         }
         #endregion
         #region 更改后的函数
@@ -698,9 +700,10 @@ namespace Realtime.OpenXML.Toolkit
             bool blnStrikethrough = false;
 
             using (FileStream fs = new FileStream(pstrFileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (XLWorkbook workbook = new XLWorkbook(fs))
             // 当文件被其他程序占用时，需添加FileShare.ReadWrite参数
             {
-                var worksheet = new XLWorkbook(fs).Worksheet(pstrSheetName);
+                var worksheet = workbook.Worksheet(pstrSheetName);
                 blnStrikethrough = worksheet.Cell(pstrCellAddress).Style.Font.Strikethrough;
 
                 if (blnStrikethrough)
@@ -875,9 +878,12 @@ namespace Realtime.OpenXML.Toolkit
             bool blnStrikethrough = false;
 
             // 当文件被其他程序占用时，需添加FileShare.ReadWrite参数
-            FileStream fs = new FileStream(pstrFileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            var worksheet = new XLWorkbook(fs).Worksheet(pstrSheetName);
-            blnStrikethrough = worksheet.Cell(pstrCellAddress).Style.Font.Strikethrough;
+            using (FileStream fs = new FileStream(pstrFileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (XLWorkbook workbook = new XLWorkbook(fs))
+            {
+                var worksheet = workbook.Worksheet(pstrSheetName);
+                blnStrikethrough = worksheet.Cell(pstrCellAddress).Style.Font.Strikethrough;
+            }
 
             return blnStrikethrough;
         }
@@ -891,9 +897,12 @@ namespace Realtime.OpenXML.Toolkit
         /// <returns></returns>
         public static bool IsCellStrikethrough(FileStream fs, string pstrSheetName, string pstrCellAddress)
         {
-            var worksheet = new XLWorkbook(fs).Worksheet(pstrSheetName);
+            using (XLWorkbook workbook = new XLWorkbook(fs))
+            {
+                var worksheet = workbook.Worksheet(pstrSheetName);
 
-            return worksheet.Cell(pstrCellAddress).Style.Font.Strikethrough;
+                return worksheet.Cell(pstrCellAddress).Style.Font.Strikethrough;
+            }
         }
         #endregion 获取有关单元格的方法：
     }

@@ -27,7 +27,9 @@ namespace Realtime.OpenXML.Toolkit
             StringBuilder sb = new StringBuilder();
             foreach (T item in source)
                 sb.Append(func(item)).Append(separator);
-            return sb.ToString().Trim(separator.ToCharArray());
+            if (sb.Length > 0)
+                sb.Length -= separator.Length;
+            return sb.ToString();
         }
         public static XDocument GetXDocument(this OpenXmlPart part)
         {

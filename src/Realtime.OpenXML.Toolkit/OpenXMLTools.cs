@@ -196,76 +196,78 @@ namespace Realtime.OpenXML.Toolkit
             }
 
             //==========    open workbook        ==========  
-            XLWorkbook lazXLSWorkbook = new XLWorkbook(pFs);
-            IXLWorksheet lazXLSWorksheet = lazXLSWorkbook.Worksheet(pstrXLSWorksheetName);
-            DocumentFormat.OpenXml.Packaging.WorkbookPart lazWorkbookPart = null;
-            DocumentFormat.OpenXml.Packaging.WorksheetPart lazWorkSheet = null;
-            string lstrMsg = string.Empty;
-            GetWorkBookSheetPart(pFs, pstrXLSWorksheetName, out lazWorkbookPart, out lazWorkSheet, out lstrMsg);
-
-            //==========    read rows/cells        ==========  
-            for (int intExcelRow = pintExcelRowFirst; intExcelRow <= pintExcelRowLast; intExcelRow++)
+            using (XLWorkbook lazXLSWorkbook = new XLWorkbook(pFs))
             {
-                string lstrExcelRow = intExcelRow.ToString();
-                string lstrXLSColumnPriKey = pstrXLSColumnPriKey.ToUpper();
-                string lstrCellAddress = lstrXLSColumnPriKey + lstrExcelRow;
-                string lstrCellValue = ExcelTools.GetCellValueFaster(lazWorkbookPart, lazWorkSheet, lstrCellAddress);
+                IXLWorksheet lazXLSWorksheet = lazXLSWorkbook.Worksheet(pstrXLSWorksheetName);
+                DocumentFormat.OpenXml.Packaging.WorkbookPart lazWorkbookPart = null;
+                DocumentFormat.OpenXml.Packaging.WorksheetPart lazWorkSheet = null;
+                string lstrMsg = string.Empty;
+                GetWorkBookSheetPart(pFs, pstrXLSWorksheetName, out lazWorkbookPart, out lazWorkSheet, out lstrMsg);
 
-                if (pblnDisplayDebugMessages)
+                //==========    read rows/cells        ==========  
+                for (int intExcelRow = pintExcelRowFirst; intExcelRow <= pintExcelRowLast; intExcelRow++)
                 {
-                    MessageBox.Show("lstrCellAddress: " + lstrCellAddress + ", lstrCellValue: " + lstrCellValue, "Error");
-                }
+                    string lstrExcelRow = intExcelRow.ToString();
+                    string lstrXLSColumnPriKey = pstrXLSColumnPriKey.ToUpper();
+                    string lstrCellAddress = lstrXLSColumnPriKey + lstrExcelRow;
+                    string lstrCellValue = ExcelTools.GetCellValueFaster(lazWorkbookPart, lazWorkSheet, lstrCellAddress);
 
-                bool lblnIncludeRow = true;
-
-                if (lstrCellValue == string.Empty)
-                {
-                    lintTotalBlanksIgnored += 1;
-                    lblnIncludeRow = false;
-                }
-                else if (lstrCellValue.Length != 5)
-                {
-                    lintTotalBlanksIgnored += 1;
-                    lblnIncludeRow = false;
-                }
-                else if (!StringTools.IsNumeric(lstrCellValue, NumberStyles.Integer))
-                {
-                    lintTotalBlanksIgnored += 1;
-                    lblnIncludeRow = false;
-                }
-                else if (lazXLSWorksheet.Cell(lstrCellAddress).Style.Font.Strikethrough)
-                {
-                    lintTotalStrikethroughsIgnored += 1;
-                    lblnIncludeRow = false;
-                }
-                if (lblnIncludeRow)
-                {
-                    DataRow ldrNew = ldtGrid.NewRow();
-                    for (int intParameterRow = 0; intParameterRow < parrParameterColumn.Length / 2; intParameterRow++)
+                    if (pblnDisplayDebugMessages)
                     {
-                        string lstrParameterName = parrParameterColumn[intParameterRow, 0];
-                        string lstrColName = parrParameterColumn[intParameterRow, 1];
-                        if (lstrColName != "-1")
-                        {
-                            string lstrExcelCell = lstrColName + intExcelRow.ToString();
-
-                            lstrParameterValue = ExcelTools.GetCellValueFaster(lazWorkbookPart, lazWorkSheet, lstrExcelCell);
-                            if (pblnDisplayDebugMessages)
-                            {
-                                MessageBox.Show("lstrCellAddress: " + lstrExcelCell + ", lstrCellValue: " + lstrParameterValue, "Error");
-                            }
-
-                            ldrNew[intParameterRow] = lstrParameterValue;
-                            if (pblnDisplayDebugMessages)
-                            {
-                                MessageBox.Show("lstrParameterName: " + lstrParameterName + ", lstrCellAddress: " + lstrExcelCell + ", lstrCellValue: " + lstrParameterValue, "Error");
-                            }
-                            lintTotalParametersRead += 1;
-                        }
+                        MessageBox.Show("lstrCellAddress: " + lstrCellAddress + ", lstrCellValue: " + lstrCellValue, "Error");
                     }
-                    ldtGrid.Rows.Add(ldrNew);
+
+                    bool lblnIncludeRow = true;
+
+                    if (lstrCellValue == string.Empty)
+                    {
+                        lintTotalBlanksIgnored += 1;
+                        lblnIncludeRow = false;
+                    }
+                    else if (lstrCellValue.Length != 5)
+                    {
+                        lintTotalBlanksIgnored += 1;
+                        lblnIncludeRow = false;
+                    }
+                    else if (!StringTools.IsNumeric(lstrCellValue, NumberStyles.Integer))
+                    {
+                        lintTotalBlanksIgnored += 1;
+                        lblnIncludeRow = false;
+                    }
+                    else if (lazXLSWorksheet.Cell(lstrCellAddress).Style.Font.Strikethrough)
+                    {
+                        lintTotalStrikethroughsIgnored += 1;
+                        lblnIncludeRow = false;
+                    }
+                    if (lblnIncludeRow)
+                    {
+                        DataRow ldrNew = ldtGrid.NewRow();
+                        for (int intParameterRow = 0; intParameterRow < parrParameterColumn.Length / 2; intParameterRow++)
+                        {
+                            string lstrParameterName = parrParameterColumn[intParameterRow, 0];
+                            string lstrColName = parrParameterColumn[intParameterRow, 1];
+                            if (lstrColName != "-1")
+                            {
+                                string lstrExcelCell = lstrColName + intExcelRow.ToString();
+
+                                lstrParameterValue = ExcelTools.GetCellValueFaster(lazWorkbookPart, lazWorkSheet, lstrExcelCell);
+                                if (pblnDisplayDebugMessages)
+                                {
+                                    MessageBox.Show("lstrCellAddress: " + lstrExcelCell + ", lstrCellValue: " + lstrParameterValue, "Error");
+                                }
+
+                                ldrNew[intParameterRow] = lstrParameterValue;
+                                if (pblnDisplayDebugMessages)
+                                {
+                                    MessageBox.Show("lstrParameterName: " + lstrParameterName + ", lstrCellAddress: " + lstrExcelCell + ", lstrCellValue: " + lstrParameterValue, "Error");
+                                }
+                                lintTotalParametersRead += 1;
+                            }
+                        }
+                        ldtGrid.Rows.Add(ldrNew);
+                    }
+                    lintTotalRowsRead += 1;
                 }
-                lintTotalRowsRead += 1;
             }
             pintTotalRowsRead = lintTotalRowsRead;
             pintTotalStrikethroughsIgnored = lintTotalStrikethroughsIgnored;

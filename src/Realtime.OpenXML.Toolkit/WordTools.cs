@@ -400,16 +400,17 @@ namespace Realtime.OpenXML.Toolkit
         {
             string strContent;
 
-            FileStream fsSource = File.Open(strDoc, FileMode.Open);
+            using (FileStream fsSource = File.Open(strDoc, FileMode.Open))
             // Open a WordProcessing document for reading using the stream.
-            WordprocessingDocument wordDoc = WordprocessingDocument.Open(fsSource, false);
+            using (WordprocessingDocument wordDoc = WordprocessingDocument.Open(fsSource, false))
+            {
+                // Assign a reference to the existing document body.
+                strContent = wordDoc.MainDocumentPart.Document.Body.InnerText;
 
-            // Assign a reference to the existing document body.
-            strContent = wordDoc.MainDocumentPart.Document.Body.InnerText;
-
-            // Close the handle explicitly.
-            wordDoc.Close();
-            fsSource.Close();
+                // Close the handle explicitly.
+                wordDoc.Close();
+                fsSource.Close();
+            }
 
             return strContent;
         }

@@ -104,7 +104,7 @@ namespace Realtime.OpenXML.Toolkit
             {
                 // Populate tree view from xml file
                 var xmlDoc = new XmlDocument();
-                xmlDoc.LoadXml(pstrFileNameFull);
+                xmlDoc.Load(pstrFileNameFull);
 
                 ptv.Nodes.Clear();
 
@@ -824,6 +824,7 @@ namespace Realtime.OpenXML.Toolkit
             catch (Exception ex)
             {
                 SimpleLog.Log(ex);
+                throw;
             }
         }
 
@@ -852,6 +853,7 @@ namespace Realtime.OpenXML.Toolkit
             catch (Exception ex)
             {
                 SimpleLog.Log(ex);
+                throw;
             }
         }
 
@@ -1035,8 +1037,9 @@ namespace Realtime.OpenXML.Toolkit
                     xml.Save(destinationPath);
                     isConverted = true;
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    SimpleLog.Log(ex);
                     isConverted = false;
                 }
 
@@ -1142,26 +1145,27 @@ namespace Realtime.OpenXML.Toolkit
 
             private static void readXML(string pstrFileNameXML)
             {
-                XmlTextReader reader = new XmlTextReader(pstrFileNameXML);
-
-                while (reader.Read())
+                using (XmlTextReader reader = new XmlTextReader(pstrFileNameXML))
                 {
+                    while (reader.Read())
                     {
-                        switch (reader.NodeType)
                         {
-                            case XmlNodeType.Element:
-                                Console.Write("<" + reader.Name);
-                                Console.WriteLine(">");
-                                break;
+                            switch (reader.NodeType)
+                            {
+                                case XmlNodeType.Element:
+                                    Console.Write("<" + reader.Name);
+                                    Console.WriteLine(">");
+                                    break;
 
-                            case XmlNodeType.Text:
-                                Console.WriteLine(reader.Value);
-                                break;
+                                case XmlNodeType.Text:
+                                    Console.WriteLine(reader.Value);
+                                    break;
 
-                            case XmlNodeType.EndElement:
-                                Console.Write("</" + reader.Name);
-                                Console.WriteLine(">");
-                                break;
+                                case XmlNodeType.EndElement:
+                                    Console.Write("</" + reader.Name);
+                                    Console.WriteLine(">");
+                                    break;
+                            }
                         }
                     }
                 }

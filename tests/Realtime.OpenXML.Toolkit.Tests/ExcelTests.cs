@@ -221,6 +221,12 @@ namespace Realtime.OpenXML.Toolkit.Tests
             Assert.Equal("", Cell(file, "Other", "A1"));
             using (var document = SpreadsheetDocument.Open(file, false))
                 Assert.True(document.WorkbookPart.Workbook.CalculationProperties.FullCalculationOnLoad.Value);
+
+            string bare = Workbook("bare.xlsx");
+            using (var document = SpreadsheetDocument.Open(bare, true))
+                document.WorkbookPart.Workbook.CalculationProperties.Remove();
+            Assert.Empty(Helpers.AnswerBoxes(() => ExcelTools.UpdateCell(bare, "Data", "B", 1, "7", true)));
+            Assert.Equal("7", Cell(bare, "Data", "B1"));
         }
 
         [Fact]
@@ -279,6 +285,10 @@ namespace Realtime.OpenXML.Toolkit.Tests
             Assert.True(struck);
 
             Assert.True(ExcelTools.IsCellStrikethrough(file, "Data", "C1"));
+            FileStream free;
+            string msg;
+            Assert.True(OpenXMLTools.IsFileValid(file, false, out free, out msg));
+            free.Dispose();
             using (var fs = File.OpenRead(file))
                 Assert.False(ExcelTools.IsCellStrikethrough(fs, "Data", "A1"));
 

@@ -136,6 +136,7 @@ namespace Realtime.OpenXML.Toolkit.Tests
         {
             XElement p = XElement.Parse("<w:p " + Ns + "><w:pPr/>" + R("one ") + R("two") + "</w:p>");
             Assert.Equal("one two", WordTools.ParagraphText(p));
+            Assert.Equal("-1 - 2-", new[] { "-1", "2-" }.StringConcatenate(s => s, " - "));
         }
 
         [Fact]

@@ -89,6 +89,8 @@ namespace Realtime.OpenXML.Toolkit.Tests
             XMLTools.SerializeTreeview(tv, file);
             Assert.Equal(lines.Where(l => l != ""), System.IO.File.ReadAllLines(file));
 
+            Assert.ThrowsAny<IOException>(() => XMLTools.ExportToXml(tv, Path.Combine(folder, "none", "tree.xml")));
+
             XMLTools.TreeViewToXml(tv, file);
             var back = new TreeView();
             XMLTools.XmlToTreeView(back, file);
@@ -137,6 +139,8 @@ namespace Realtime.OpenXML.Toolkit.Tests
             Assert.Equal("<VendorParts><Part><PartNumber>1</PartNumber><Name>bolt</Name></Part><Part><PartNumber>2</PartNumber><Name>nut</Name></Part></VendorParts>",
                 System.Xml.Linq.XElement.Load(xml).ToString(System.Xml.Linq.SaveOptions.DisableFormatting));
             Assert.False(XMLTools.DocumentConverter.Instance.CsvToXml(Path.Combine(folder, "none.csv"), xml));
+            Assert.False(XMLTools.DocumentConverter.Instance.CsvToXml(File("unsaved.csv", csv), Path.Combine(folder, "none", "vendor.xml")));
+            Assert.Contains(Path.Combine(folder, "none"), System.IO.File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SimpleLog.log")));
             string quoted = Path.Combine(folder, "quoted.xml");
             Assert.True(XMLTools.DocumentConverter.Instance.CsvToXml(File("quoted.csv", "Id,Name\n1,\"bolt, M8\"\n2,nut,spare\n"), quoted));
             Assert.Equal("<VendorParts><Part><Id>1</Id><Name>bolt, M8</Name></Part><Part><Id>2</Id><Name>nut</Name></Part></VendorParts>",
